@@ -3,9 +3,9 @@ using System;
 namespace InfraredDistanceToolkit
 {
     /// <summary>
-    /// Class SunRiseSet
+    /// Class SunRiseSetTimes
     /// </summary>
-    public class SunRiseSet
+    public class SunRiseSetTimes
     {
         /// <summary>
         /// Arcseconds per radian, about 206264.8. Dividing an arcsecond value by rad gives radians.
@@ -181,6 +181,20 @@ namespace InfraredDistanceToolkit
             sunrise = sunrise.AddSeconds(s);
             return sunrise;
 }
+
+        /// <summary>
+        /// 计算当日的日出和日落时间
+        /// </summary>
+        /// <param name="date">观测日期</param>
+        /// <param name="lon">经度</param>
+        /// <param name="lat">纬度</param>
+        /// <returns>日出日落时间</returns>
+        public static SunRiseSetTimeResult GetSunRiseSetTime(DateTime date, double lon, double lat)
+        {
+            // 日出从当日零时起算，日落由日出时刻对称求出
+            DateTime sunrise = SunRise2(lon, lat, date.Date);
+            return new SunRiseSetTimeResult(sunrise, SunSet2(lon, lat, sunrise));
+        }
     }
 
     /// <summary>

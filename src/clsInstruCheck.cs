@@ -647,7 +647,7 @@ namespace InfraredDistanceToolkit
                 string sInfo = "";
 
                 //打开Excel
-                Excel.Application excel = (Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                Excel.Application excel = new Excel.Application();
                 if (excel == null)
                 {
                     Console.WriteLine("EXCEL could not be started. Check that your office installation and project references are correct.");
