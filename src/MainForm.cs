@@ -116,12 +116,21 @@ namespace InfraredDistanceToolkit
         private void btnRead_Click(object sender, EventArgs e)
         {
             if (IsEmpty(txtBaseDir)) return;
+            lstSides.BeginUpdate();
             lstSides.Items.Clear();
-            foreach (string file in Directory.GetFiles(txtBaseDir.Text).Select(Path.GetFileName).OrderBy(f => f))
+            try
             {
-                string ext = Path.GetExtension(file).ToUpper();
-                if (ext == ".ALL" || ext == ".XML") lstSides.Items.Add(file, true);
+                foreach (string file in Directory.GetFiles(txtBaseDir.Text).Select(Path.GetFileName).OrderBy(f => f))
+                {
+                    string ext = Path.GetExtension(file).ToUpper();
+                    if (ext == ".ALL" || ext == ".XML") lstSides.Items.Add(file, true);
+                }
             }
+            catch (Exception ex)
+            {
+                ShowInfo(ex.Message);
+            }
+            lstSides.EndUpdate();
         }
 
         private void RunGround(Action<clsGround> job)
