@@ -173,7 +173,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 w.WriteStartDocument();
                 w.WriteProcessingInstruction("mso-application", "progid=\"Excel.Sheet\"");
-                w.WriteStartElement("Workbook", SS);
+                w.WriteStartElement("", "Workbook", SS);
                 w.WriteAttributeString("xmlns", "o", null, O);
                 w.WriteAttributeString("xmlns", "ss", null, SS);
                 w.WriteStartElement("DocumentProperties", O);
@@ -182,20 +182,20 @@ namespace Microsoft.Office.Interop.Excel
                 w.WriteEndElement();
                 foreach (Worksheet ws in Worksheets)
                 {
-                    w.WriteStartElement("Worksheet", SS);
+                    w.WriteStartElement("", "Worksheet", SS);
                     w.WriteAttributeString("Name", SS, ws.Name);
-                    w.WriteStartElement("Table", SS);
+                    w.WriteStartElement("", "Table", SS);
                     foreach (IGrouping<int, KeyValuePair<Tuple<int, int>, object>> r in
                         ws.Values.OrderBy(c => c.Key.Item1).ThenBy(c => c.Key.Item2).GroupBy(c => c.Key.Item1))
                     {
-                        w.WriteStartElement("Row", SS);
+                        w.WriteStartElement("", "Row", SS);
                         w.WriteAttributeString("Index", SS, r.Key.ToString());
                         foreach (KeyValuePair<Tuple<int, int>, object> c in r)
                         {
                             bool number = c.Value is int || c.Value is double;
-                            w.WriteStartElement("Cell", SS);
+                            w.WriteStartElement("", "Cell", SS);
                             w.WriteAttributeString("Index", SS, c.Key.Item2.ToString());
-                            w.WriteStartElement("Data", SS);
+                            w.WriteStartElement("", "Data", SS);
                             w.WriteAttributeString("Type", SS, number ? "Number" : "String");
                             w.WriteString(number ? Convert.ToString(c.Value, CultureInfo.InvariantCulture) : c.Value.ToString());
                             w.WriteEndElement();
