@@ -60,7 +60,7 @@ namespace InfraredDistanceToolkit
             {
                 IntPtr notepadHandle = processes[0].MainWindowHandle;
 
-                System.Windows.Forms.MessageBox.Show(new WindowWrapper(notepadHandle),info);
+                System.Windows.Forms.MessageBox.Show(System.Windows.Forms.Control.FromHandle(notepadHandle), info);
             }
             else
             {
