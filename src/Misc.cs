@@ -148,7 +148,7 @@ namespace InfraredDistanceToolkit
             try
             {
                 int dv = Convert.ToInt32(v);
-                return DoubletoString(dv, intlen);
+                return InttoString(dv, intlen);
             }
             catch (Exception e) { return v; }
         }

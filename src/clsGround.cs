@@ -67,7 +67,7 @@ namespace InfraredDistanceToolkit
             clsINI cini = new clsINI(INIPathFile);
 
             //从INI配置文件读取相应字段供使用
-            int i = BaseDir.LastIndexOf("\\");
+            int i = BaseDir.LastIndexOf(Path.DirectorySeparatorChar);
             // The ground abbreviation is the last folder of BaseDir, upper-cased, and is also the
             // INI key for the ground name.
             this.GroundAbbreviation = BaseDir.Substring(i + 1).ToUpper();
@@ -130,7 +130,7 @@ namespace InfraredDistanceToolkit
             clsINI cini = new clsINI(INIPathFile);
 
             //从INI配置文件读取相应字段供使用
-            int i = BaseDir.LastIndexOf("\\");
+            int i = BaseDir.LastIndexOf(Path.DirectorySeparatorChar);
             this.GroundAbbreviation = BaseDir.Substring(i + 1).ToUpper();
             this.GroundChineseName = cini.Read(this.GroundAbbreviation);
             this.AddConstofFrontMeasure = double.Parse(cini.Read("测前加常数"));
@@ -278,8 +278,8 @@ namespace InfraredDistanceToolkit
                 {
                     this.TripSides[i] = new clsRoundTripSide(this.AddConstofFrontMeasure, this.AddConstofBackMeasure,
                         this.MultiConstofFrontMeasure, this.MultiConstofBackMeasure,
-                        BaseDir + "\\" + files[2 * i],
-                        BaseDir + "\\" + files[2 * i + 1]);
+                        Path.Combine(BaseDir, files[2 * i]),
+                        Path.Combine(BaseDir, files[2 * i + 1]));
                 }
                 b = true;
             }
@@ -310,8 +310,8 @@ namespace InfraredDistanceToolkit
                 {
                     this.TripSides[i] = new clsRoundTripSide(this.AddConstofFrontMeasure, this.AddConstofBackMeasure,
                         this.MultiConstofFrontMeasure, this.MultiConstofBackMeasure,
-                        BaseDir + "\\" + files[2 * i],
-                        BaseDir + "\\" + files[2 * i + 1],
+                        Path.Combine(BaseDir, files[2 * i]),
+                        Path.Combine(BaseDir, files[2 * i + 1]),
                         valid[2 * i],
                         valid[2 * i + 1]);
                 }
@@ -356,12 +356,12 @@ namespace InfraredDistanceToolkit
                 int j = this.TripSides.Count();
                 for (int i = 0; i < j; i++)
                 {
-                    // Selection-style sort by trip date, earliest first. Every Date must parse, or
-                    // it throws.
+                    // Selection-style sort by trip date, earliest first: a pair observed on two
+                    // days sorts by its first date, and a pair without a date (空白边) goes last.
                     for (int k = i; k < j; k++)
                     {
-                        DateTime DateValue1 = DateTime.Parse(TripSides[i].Date);
-                        DateTime DateValue2 = DateTime.Parse(TripSides[k].Date);
+                        DateTime DateValue1 = TripSides[i].Date == null ? DateTime.MaxValue : DateTime.Parse(TripSides[i].Date.Split('-')[0]);
+                        DateTime DateValue2 = TripSides[k].Date == null ? DateTime.MaxValue : DateTime.Parse(TripSides[k].Date.Split('-')[0]);
                         if (DateValue1 > DateValue2)
                         {
                             clsRoundTripSide m = TripSides[i];
@@ -1008,9 +1008,7 @@ namespace InfraredDistanceToolkit
                     ws.Cells[i, "D"] = Misc.DoubletoString(Misc.jw((this.MultiConstofFrontMeasure + this.MultiConstofBackMeasure) / 2, 2), 2);//乘常数平均
 
                     List<string> MirrorNo = new List<string>();
-                    // j advances by 2 and indexes TripSides directly, so only even-indexed pairs
-                    // are read. Indexes past the end throw, and the empty catch skips them.
-                    for (int j = 0; j < TripSides.Length * 2; j += 2)
+                    for (int j = 0; j < TripSides.Length; j++)
                     {
                         try
                         {
@@ -1036,7 +1034,7 @@ namespace InfraredDistanceToolkit
                     ws.Cells[i, "D"] = "良好";
 
                     List<string> SensorNo = new List<string>();    //温度表
-                    for (int j = 0; j < TripSides.Length * 2; j += 2)
+                    for (int j = 0; j < TripSides.Length; j++)
                     {
                         try
                         {
@@ -1072,7 +1070,7 @@ namespace InfraredDistanceToolkit
                     ws.Cells[i, "D"] = "良好";  //温度表良好状态
 
                     SensorNo = new List<string>();    //气压表
-                    for (int j = 0; j < TripSides.Length * 2; j += 2)
+                    for (int j = 0; j < TripSides.Length; j++)
                     {
                         try
                         {
@@ -1837,6 +1835,9 @@ namespace InfraredDistanceToolkit
             StreamWriter dmpout = null;
             try
             {
+                // 空白边没有观测时间，不参加导出
+                this.AllSide = this.AllSide.Where(side => side.SideName != clsSide.INVALID_FILE_NAME).ToArray();
+                this.CountofSides = this.AllSide.Length;
                 //将所有观测边按照日期时间的先后顺序排序
                 string s12 = "";
                 string[] qqq;

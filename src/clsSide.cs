@@ -1441,7 +1441,7 @@ namespace InfraredDistanceToolkit
 
 
             }
-            else if (FileName.Substring(FileName.Length - 4).ToUpper().Equals(".ALL"))
+            else if (FileName.Substring(FileName.Length - 4).ToUpper().Equals(".XML"))
             {
                 double[] ReadingTemp = new double[10];
                 for (int i = 0; i < 10; i++)
