@@ -133,68 +133,63 @@ namespace InfraredDistanceToolkit
             lstSides.EndUpdate();
         }
 
+        /// <summary>
+        /// 运行一项工作，显示它返回的结果（写出的文件）或出错信息
+        /// </summary>
+        private void Run(Func<string> job)
+        {
+            try
+            {
+                ShowInfo(job());
+            }
+            catch (Exception ex)
+            {
+                ShowInfo(ex.Message);
+            }
+        }
+
         private void RunGround(Action<clsGround> job)
         {
             if (IsEmpty(txtBaseDir, txtIniFile, txtResultDir)) return;
-            try
+            Run(() =>
             {
                 string[] files = lstSides.Items.Cast<string>().ToArray();
                 bool[] valid = files.Select((f, i) => lstSides.GetItemChecked(i)).ToArray();
                 clsGround g = CreateGround(txtBaseDir.Text, files, valid, txtIniFile.Text, txtResultDir.Text);
                 job(g);
-                ShowInfo("已生成：" + g.XLSFileName);
-            }
-            catch (Exception ex)
-            {
-                ShowInfo(ex.Message);
-            }
+                return "已生成：" + g.XLSFileName;
+            });
         }
 
         private void btnConvert_Click(object sender, EventArgs e)
         {
             if (IsEmpty(txtInput, txtOutput)) return;
-            try
-            {
-                clsSide side = new clsSide(txtInput.Text);
-                ShowInfo((side.Write(txtOutput.Text) ? "已生成：" : "不能识别的文件类型：") + txtOutput.Text);
-            }
-            catch (Exception ex)
-            {
-                ShowInfo(ex.Message);
-            }
+            Run(() => (new clsSide(txtInput.Text).Write(txtOutput.Text) ? "已生成：" : "不能识别的文件类型：") + txtOutput.Text);
         }
 
         private void btnCorrect_Click(object sender, EventArgs e)
         {
             if (IsEmpty(txtInput, txtOutput)) return;
-            try
+            Run(() =>
             {
                 clsSide side = new clsSide(txtInput.Text);
                 side.CaclResult();
                 side.Write(txtOutput.Text);
-                ShowInfo("斜距：" + Misc.DoubletoString(side.SlantDistance, 5) + " m，平距：" +
-                    Misc.DoubletoString(side.HorizontalDistance, 5) + " m，已写入：" + txtOutput.Text);
-            }
-            catch (Exception ex)
-            {
-                ShowInfo(ex.Message);
-            }
+                return "斜距：" + Misc.DoubletoString(side.SlantDistance, 5) + " m，平距：" +
+                    Misc.DoubletoString(side.HorizontalDistance, 5) + " m，已写入：" + txtOutput.Text;
+            });
         }
 
         private void btnFDI_Click(object sender, EventArgs e)
         {
             if (IsEmpty(txtInput, txtIniFile)) return;
-            try
+            Run(() =>
             {
                 clsFDI fdi = CreateFDI(txtIniFile.Text);
                 fdi.Read(txtInput.Text);
                 fdi.Export();
-                ShowInfo("已生成D04、D05文件于：" + Path.GetDirectoryName(txtInput.Text));
-            }
-            catch (Exception ex)
-            {
-                ShowInfo(ex.Message);
-            }
+                return "已生成D04、D05文件于：" + Path.GetDirectoryName(txtInput.Text);
+            });
         }
 
         private void btnInstruCheck_Click(object sender, EventArgs e)
