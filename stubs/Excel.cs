@@ -144,7 +144,7 @@ namespace Microsoft.Office.Interop.Excel
                 BuiltinDocumentProperties[p.LocalName].Value = p.InnerText;
             foreach (XmlElement s in doc.SelectNodes("/ss:Workbook/ss:Worksheet", ns))
             {
-                Worksheet ws = Worksheets.Insert(Worksheets.Count);
+                Worksheet ws = Worksheets.Insert(Worksheets.Items.Count);
                 ws.Name = s.GetAttribute("Name", SS);
                 int row = 0;
                 foreach (XmlElement r in s.SelectNodes("ss:Table/ss:Row", ns))
@@ -224,15 +224,9 @@ namespace Microsoft.Office.Interop.Excel
             workbook = wb;
         }
 
-        public int Count { get { return Items.Count; } }
-
-        public Worksheet this[object Index]
+        public Worksheet this[int Index]
         {
-            get
-            {
-                if (Index is string) return Items.First(s => s.Name == (string)Index);
-                return Items[Convert.ToInt32(Index) - 1];
-            }
+            get { return Items[Index - 1]; }
         }
 
         /// <summary>
@@ -302,10 +296,9 @@ namespace Microsoft.Office.Interop.Excel
         private Range Corner(object cell)
         {
             if (cell is Range) return (Range)cell;
-            string[] parts = cell.ToString().Split(':');
-            if (parts.Length == 2) return get_Range(parts[0], parts[1]);
-            string letters = new string(parts[0].TakeWhile(char.IsLetter).ToArray());
-            int row = int.Parse(parts[0].Substring(letters.Length));
+            string address = cell.ToString();
+            string letters = new string(address.TakeWhile(char.IsLetter).ToArray());
+            int row = int.Parse(address.Substring(letters.Length));
             int col = Range.ColumnNumber(letters);
             return new Range(this, row, col, row, col, Range.Kind.Cells);
         }
