@@ -364,8 +364,6 @@ namespace Microsoft.Office.Interop.Excel
             LastRow = lastRow;
             LastColumn = lastCol;
             kind = k;
-            Font = new Font();
-            Borders = new Borders();
         }
 
         public int Row { get; private set; }
@@ -441,8 +439,8 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         // 格式：只接受，不保存
-        public Font Font { get; private set; }
-        public Borders Borders { get; private set; }
+        public Font Font { get { return new Font(); } }
+        public Borders Borders { get { return new Borders(); } }
         public object HorizontalAlignment { get; set; }
         public object VerticalAlignment { get; set; }
         public object NumberFormatLocal { get; set; }
