@@ -91,7 +91,7 @@ namespace InfraredDistanceToolkit
             string[] sa = latlon.Split(new char[] { splitchar }, StringSplitOptions.RemoveEmptyEntries);
             double res = int.Parse(sa[0]);
             res += int.Parse(sa[1]) / 60.0;
-            res += int.Parse(sa[2]) / 3600.0;
+            res += double.Parse(sa[2]) / 3600.0;
             return res;
         }
 

@@ -49,6 +49,8 @@ namespace InfraredDistanceToolkit
         #region 二维数组排序
         public static double[,] Orderby(double[,] values, int[] orderColumnsIndexs, int type)
         {
+            // 没有该改正表（如只有干温表或只有湿温表）时原样返回null
+            if (values == null) return null;
             // This allocation is replaced on the first swap, because GetRowByID returns a new
             // array.
             double[] temp = new double[values.GetLength(1)];
@@ -378,12 +380,13 @@ namespace InfraredDistanceToolkit
                     }
                     //处理第3+NumofInstrument行
                     iRow += NumofInstrument;
-                    // The block after the instruments must have exactly one
-                    // "barometerNo,thermometerNo" pair per barometer, ended by a blank line, the
-                    // end of the file, or a line with a different field count.
+                    // The block after the instruments must have one "barometerNo,thermometerNo" pair
+                    // per barometer. It ends after NumofBarometer pairs (with two barometers the
+                    // correction rows that follow also have two fields), or earlier at a blank
+                    // line, the end of the file, or a line with a different field count.
                     for (i = 0; ; i++)
                     {
-                        if (iRow + i >= strTemp.Length || strTemp[iRow + i].Trim() == "")
+                        if (i == NumofBarometer || iRow + i >= strTemp.Length || strTemp[iRow + i].Trim() == "")
                         {
                             break;
                         }
@@ -532,8 +535,8 @@ namespace InfraredDistanceToolkit
 
         #region 构造函数，指定仪器数，气压表数和温度计数;行数、各参数均已知，改正数未知
         /// <summary>
-        /// The file name is set to empty, so neither extension matches. No array is allocated and
-        /// the counts stay 0, whatever arguments are passed.
+        /// The file name is set to empty, so the .COR layout is allocated: every array is sized
+        /// from the counts and the correction values stay 0 until they are filled and saved.
         /// </summary>
         public clsAtmosphericCorrection(int Instrcount, int BarometerCount, int ThermometerCount)
         {
@@ -542,7 +545,7 @@ namespace InfraredDistanceToolkit
             {
                 isXML = true;
             }
-            else if (Path.GetExtension(FilePathName).ToUpper().Equals(".COR"))
+            else
             {
                 try
                 {
@@ -785,9 +788,9 @@ namespace InfraredDistanceToolkit
                                 return (double)temp;
                             }
                             // This is reached only when the reading falls strictly below row i's
-                            // pressure. When i is 0, the reading is below the whole table and i -
-                            // 1 indexes out of range. That error surfaces through the catch as a
-                            // wrapped exception, not as MinValue.
+                            // pressure. When i is 0, the reading is below the whole table and has
+                            // no bracketing row either.
+                            if (i == 0) return double.MinValue;
                             decimal k = ((decimal)reading - (decimal)Indexs[i - 1, 0]) / ((decimal)Indexs[i, 0] - (decimal)Indexs[i - 1, 0]);
                             decimal p = (decimal)Indexs[i - 1, 1] + k * ((decimal)Indexs[i, 1] - (decimal)Indexs[i - 1, 1]);
                             decimal temp2 = (decimal)DryTemp * (decimal)this.BarometerVerifications[index].TemperatureCorrect + (decimal)this.BarometerVerifications[index].SuppleCorrect;
@@ -825,13 +828,13 @@ namespace InfraredDistanceToolkit
                     // Maps a reading onto the 10 mbar grid that starts at 600, so column j holds
                     // the correction at 600 + 10*j. For example, a reading of 725 gives j =
                     // DoubletoInt(13.5) - 1, which is 12 or 13 depending on how Misc rounds;
-                    // linear interpolation then runs toward column j + 1.
-                    int j = Misc.DoubletoInt((reading - 600) / 10 + 1) - 1;
+                    // linear interpolation then runs toward column j + 1. At 990, j stays 38 so
+                    // that column j + 1 is the last one.
+                    int j = Math.Min(Misc.DoubletoInt((reading - 600) / 10 + 1) - 1, 38);
                     decimal dReading = 0;
                     // Interpolates linearly between the corrections at 600 + 10*j and 600 +
                     // 10*(j+1). For example, with corrections 0.4 at 720 and 0.6 at 730, a reading
-                    // of 725 gets 725 + 0.4 + 5*(0.2)/10 = 725.5. At 990, j is 39, so the j + 1
-                    // column lies outside the 40-column table.
+                    // of 725 gets 725 + 0.4 + 5*(0.2)/10 = 725.5.
                     dReading = (decimal)reading + (decimal)BarometerCorrectValue[iBarometerIndex, j] + (decimal)(reading - (600 + j * 10)) * (decimal)(BarometerCorrectValue[iBarometerIndex, j + 1] - BarometerCorrectValue[iBarometerIndex, j]) / 10;
                     // The temperature term scales with the dry temperature, and the supplementary
                     // constant is added on top of the reading correction. Both are applied per
@@ -904,9 +907,9 @@ namespace InfraredDistanceToolkit
                     }
                     // Uses the same grid mapping as the barometer, on 5-degree steps starting at
                     // -10, so column j is the correction at -10 + 5*j. For example, a reading of
-                    // 12 gives about j = 4 (10 degrees). A reading of 35 lands at the last column,
-                    // so j + 1 is past the 10 entries.
-                    int j = Misc.DoubletoInt((reading + 10) / 5 + 1) - 1;
+                    // 12 gives about j = 4 (10 degrees). A reading of 35 keeps j at 8, so j + 1
+                    // is the last of the 10 entries.
+                    int j = Math.Min(Misc.DoubletoInt((reading + 10) / 5 + 1) - 1, 8);
                     // This value is overwritten on the next lines by an equivalent computation.
                     decimal dRet = (decimal)reading + (decimal)DryTempCorrectValue[index, j] + (decimal)(reading - (-10 + j * 5)) * (decimal)(DryTempCorrectValue[index, j + 1] - DryTempCorrectValue[index, j]) / 5;
                     // This is the fraction of the 5-degree step covered. The denominator always
@@ -975,7 +978,7 @@ namespace InfraredDistanceToolkit
                     }
                     // Uses the same 5-degree grid mapping as the dry thermometer, with the same
                     // bound at the top of the range.
-                    int j = Misc.DoubletoInt((reading + 10) / 5 + 1) - 1;
+                    int j = Math.Min(Misc.DoubletoInt((reading + 10) / 5 + 1) - 1, 8);
                     decimal dRet = (decimal)reading + (decimal)WetTempCorrectValue[index, j] + (decimal)(reading - (-10 + j * 5)) * (decimal)(WetTempCorrectValue[index, j + 1] - WetTempCorrectValue[index, j]) / 5;
                     decimal a = (decimal)(reading - (-10 + j * 5)) / (decimal)(-10 + (j + 1) * 5 - (-10 + j * 5));
                     dRet = (decimal)reading + (decimal)WetTempCorrectValue[index, j] + a * (decimal)(WetTempCorrectValue[index, j + 1] - WetTempCorrectValue[index, j]);

@@ -30,7 +30,7 @@ namespace InfraredDistanceToolkit
             }
             catch (System.Exception error)
             {
-                return "加密出错：" + error.Message + "，原文是" + encryptString + "。";
+                throw new Exception("加密出错：" + error.Message);
             }
         }
 

@@ -158,7 +158,8 @@ namespace InfraredDistanceToolkit
                 while (true)
                 {
                     m = m+2+numForPoint*3;
-                    if (m + 1 == lines.Length)
+                    //最后一行有换行符时其后多一个空行，没有时m正好等于行数
+                    if (m + 1 == lines.Length || m == lines.Length)
                     {
                         Num++;
                         break;

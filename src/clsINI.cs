@@ -21,9 +21,9 @@ namespace InfraredDistanceToolkit
         /// </summary>
         public clsINI()
         {
-            // Every instance built with this constructor reads and writes this one fixed absolute
-            // path.
-            strPathFile = "E:\\QBox\\1000000\\Projects\\InfraredDistanceToolkit\\InfraredDistanceToolkit\\bin\\Debug\\2011.ini";
+            // Every instance built with this constructor reads and writes 2011.ini beside the
+            // program.
+            strPathFile = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "2011.ini");
         }
 
         /// <summary>
@@ -104,10 +104,9 @@ namespace InfraredDistanceToolkit
                         continue;
                     }
 
-                    //将一行拆分为两个字符串，第一个是字段名，第二个是字段值
+                    //在第一个等号处将一行拆分为两个字符串，第一个是字段名，第二个是字段值（可以为空或含等号）
                     string[] equalKey =
-                        str.Split(new Char[] { '=' },
-                            StringSplitOptions.RemoveEmptyEntries);
+                        str.Split(new Char[] { '=' }, 2);
 
                     //如果成功拆分成两个字符串
                     if (equalKey.Length == 2)
@@ -187,10 +186,9 @@ namespace InfraredDistanceToolkit
                             continue;
                         }
 
-                        //将一行拆分为两个字符串，第一个是字段名，第二个是字段值
+                        //在第一个等号处将一行拆分为两个字符串，第一个是字段名，第二个是字段值
                         string[] strKey1 =
-                            str.Split(new Char[] { '=' },
-                                StringSplitOptions.RemoveEmptyEntries);
+                            str.Split(new Char[] { '=' }, 2);
 
                         //如果成功拆分成两个字符串
                         if (strKey1.Length == 2)

@@ -30,6 +30,13 @@ namespace InfraredDistanceToolkit.Tests
             Assert.Equal(5, d05.Length);
             Assert.Equal("FDI0000000001,1,4:54,5:14,-5.5,4:56,5:16,55.2,54321", d05[2]);
             Assert.Equal("FDI0000000002,1,7:0,7:20,-5.48333333333333,7:2,7:22,55.1833333333333,54320", d05[4]);
+
+            // 最后一行没有换行符
+            string dir2 = TestData.NewDir();
+            string input2 = TestData.Write(dir2, "fdi.txt", File.ReadAllText(input).TrimEnd());
+            Assert.True(fdi.Read(input2));
+            Assert.True(fdi.Export());
+            Assert.Equal(d04, File.ReadAllLines(Path.Combine(dir2, "2015_8__D04.csv")));
         }
 
         [Fact]

@@ -23,7 +23,19 @@ namespace InfraredDistanceToolkit.Tests
             Assert.Equal(double.MinValue, c.GetBaroAfterCorrect("9999", 850.2, 20.5));
             Assert.Equal(double.MinValue, c.GetBaroAfterCorrect("1001", 1200, 20.5));
             Assert.Equal(double.MinValue, c.GetDryTempAfterCorrect("2001", 36));
-            Assert.Throws<Exception>(() => c.GetBaroAfterCorrect("1001", 400, 20.5));
+            Assert.Equal(double.MinValue, c.GetBaroAfterCorrect("1001", 400, 20.5));
+        }
+
+        [Fact]
+        public void CorrectionTables_XmlThermometerWithOnlyADryTable_Loads()
+        {
+            string xml = TestData.Write(TestData.NewDir(), "hosmet.xml", "<VerificationResults><ThermometerVerificationResults>" +
+                "<Thermometer ThermometerNo=\"2001\" Name=\"n\" CertificateNo=\"c\" Type=\"t\" Manufacturer=\"m\">" +
+                "<DryCorrectValue><value>10,35,0.2</value><value>-10,10,0.1</value></DryCorrectValue></Thermometer>" +
+                "</ThermometerVerificationResults></VerificationResults>");
+
+            clsAtmosphericCorrection c = new clsAtmosphericCorrection(xml);
+            Assert.Equal(5.1, c.GetDryTempAfterCorrect("2001", 5), 9);
         }
 
         [Fact]
@@ -39,6 +51,10 @@ namespace InfraredDistanceToolkit.Tests
             Assert.Equal(726.35, c.GetBaroAfterCorrect("1001", 725, 20), 9);
             Assert.Equal(12.44, c.GetDryTempAfterCorrect("2001", 12), 9);
             Assert.Equal(double.MinValue, c.GetBaroAfterCorrect("1001", 1000, 20));
+            // 表的上限990毫巴（+3.9）和35℃（+0.9）
+            Assert.Equal(994.0, c.GetBaroAfterCorrect("1001", 990, 20), 9);
+            Assert.Equal(35.9, c.GetDryTempAfterCorrect("2001", 35), 9);
+            Assert.Equal(35.9, c.GetWetTempAfterCorrect("2001", 35), 9);
 
             string saved = Path.Combine(dir, "b.COR");
             Assert.True(c.Save(saved));
@@ -50,6 +66,26 @@ namespace InfraredDistanceToolkit.Tests
         }
 
         [Fact]
+        public void CorrectionTables_BuiltFromCounts_TwoBarometers_SaveAndReload()
+        {
+            clsAtmosphericCorrection c = new clsAtmosphericCorrection(1, 2, 2);
+            c.InstruNumber[0] = "123456";
+            c.BarometerNumber[0] = "1001";
+            c.ThermometerNumber[0] = "2001";
+            c.BarometerNumber[1] = "1002";
+            c.ThermometerNumber[1] = "2002";
+            c.BarometerCorrectValue[1, 12] = 0.4;
+            c.BarometerCorrectValue[1, 13] = 0.6;
+            string saved = Path.Combine(TestData.NewDir(), "a.COR");
+            Assert.True(c.Save(saved));
+
+            clsAtmosphericCorrection back = new clsAtmosphericCorrection(saved);
+            Assert.Equal(2, back.NumofBarometer);
+            Assert.Equal(725.5, back.GetBaroAfterCorrect("1002", 725, 20), 9);
+            Assert.Equal(725, back.GetBaroAfterCorrect("1001", 725, 20), 9);
+        }
+
+        [Fact]
         public void Ini_ReplacesAndAppendsKeys_SkipsComments()
         {
             string ini = Path.Combine(TestData.NewDir(), "2011.ini");
@@ -58,8 +94,13 @@ namespace InfraredDistanceToolkit.Tests
 
             Assert.Equal(0, cini.Write("期数", "2"));
             Assert.Equal(0, cini.Write("新场地", "新场地名称"));
+            Assert.Equal(0, cini.Write("公式", "a=b"));
+            Assert.Equal(0, cini.Write("公式", "c=d"));
             Assert.Equal("2", cini.Read("期数"));
             Assert.Equal("新场地名称", cini.Read("新场地"));
+            Assert.Equal("c=d", cini.Read("公式"));
+            Assert.Single(File.ReadAllLines(ini), l => l.StartsWith("公式"));
+            Assert.Equal("2011", new clsINI().Read("年度"));
             Assert.Equal("示例场地", cini.Read("K202"));
             Assert.Equal("", cini.Read("# 年度辅助文件：跨断层距离测量程序读取的全部参数"));
             Assert.Null(cini.Read(ini + ".none", "年度"));
@@ -72,7 +113,7 @@ namespace InfraredDistanceToolkit.Tests
             Assert.NotEqual("跨断层 512.346", cipher);
             Assert.Equal("跨断层 512.346", clsDESHelper.DESDecrypt(cipher));
             Assert.Equal("跨断层 512.346", clsDESHelper.Decode(clsDESHelper.Encode("跨断层 512.346", "12345678"), "12345678"));
-            Assert.StartsWith("加密出错：", clsDESHelper.DESEncrypt("x", "short"));
+            Assert.Throws<Exception>(() => clsDESHelper.DESEncrypt("x", "short"));
         }
 
         [Fact]
@@ -90,6 +131,7 @@ namespace InfraredDistanceToolkit.Tests
             Assert.Equal(121.439361, LonLatConverter.dfm2d("121o26’21.7”"), 6);
             Assert.Equal(39.25, LonLatConverter.dfm2d("39°15′"), 9);
             Assert.Throws<Exception>(() => LonLatConverter.dfm2d("121.5"));
+            Assert.Equal(116.504306, Misc.ConvertLonLat("116:30:15.5", ':'), 6);
 
             Assert.Equal("53374093", CharacterAreaCodingConvertHelper.CharacterToCoding("张三"));
             Assert.Equal("李四", CharacterAreaCodingConvertHelper.CodingToCharacter("32784336"));
