@@ -32,6 +32,21 @@ namespace InfraredDistanceToolkit
         }
 
         /// <summary>
+        /// 将各匹配节点的属性值DES解密，不给属性名时解密节点的文本
+        /// </summary>
+        /// <param name="xpath">节点路径</param>
+        /// <param name="attributeNames">属性名</param>
+        public void Decrypt(string xpath, params string[] attributeNames)
+        {
+            foreach (XmlElement node in xmlDoc.SelectNodes(xpath))
+            {
+                foreach (string name in attributeNames)
+                    node.SetAttribute(name, clsDESHelper.DESDecrypt(node.GetAttribute(name)));
+                if (attributeNames.Length == 0) node.InnerText = clsDESHelper.DESDecrypt(node.InnerText);
+            }
+        }
+
+        /// <summary>
         /// 保存到打开的文件
         /// </summary>
         public void Save()

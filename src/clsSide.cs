@@ -401,8 +401,8 @@ namespace InfraredDistanceToolkit
                 dataTemp = datas[7].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 GroundLongitude = ConvertLonLatDegree2DMS(dataTemp[0], '.');
                 GroundLatitude = ConvertLonLatDegree2DMS(dataTemp[1], '.');
-                Longitude = ConvertLonLat(dataTemp[0], '.');
-                Latitude = ConvertLonLat(dataTemp[1], '.');
+                Longitude = ConvertLonLat(GroundLongitude, '.');
+                Latitude = ConvertLonLat(GroundLatitude, '.');
 
                 // 观测模式
                 dataTemp = datas[8].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -558,6 +558,7 @@ namespace InfraredDistanceToolkit
 
                 string xpath = @"/handbook/workplace";
                 XmlNode xn = xr.GetNode(xpath);
+                Workplace = xn == null ? null : xn.Attributes["name"].Value;
 
                 xpath = @"/handbook/Format";
                 xn = xr.GetNode(xpath);
@@ -662,8 +663,8 @@ namespace InfraredDistanceToolkit
                 xn = xr.GetNode(xpath);
                 GroundLongitude = ConvertLonLatDegree2DMS(xn.Attributes["longitude"].Value, '.');
                 GroundLatitude = ConvertLonLatDegree2DMS(xn.Attributes["latitude"].Value, '.');
-                Longitude = ConvertLonLat(xn.Attributes["longitude"].Value, '.');
-                Latitude = ConvertLonLat(xn.Attributes["latitude"].Value, '.');
+                Longitude = ConvertLonLat(GroundLongitude, '.');
+                Latitude = ConvertLonLat(GroundLatitude, '.');
 
                 // 观测模式
                 xpath = @"/handbook/ObserveMode";
@@ -783,7 +784,7 @@ namespace InfraredDistanceToolkit
                 xn = xr.GetNode(xpath);
                 RecorderCode = xn.Attributes["id"].Value;
                 RecorderName = xn.Attributes["name"].Value;
-
+                bRead = true;
             }
             catch (Exception ex)
             {
@@ -873,8 +874,8 @@ namespace InfraredDistanceToolkit
                 xn = xr.GetNode(xpath);
                 GroundLongitude = ConvertLonLatDegree2DMS(clsDESHelper.DESDecrypt(xn.Attributes["longitude"].Value), '.');
                 GroundLatitude = ConvertLonLatDegree2DMS(clsDESHelper.DESDecrypt(xn.Attributes["latitude"].Value), '.');
-                Longitude = ConvertLonLat(clsDESHelper.DESDecrypt(xn.Attributes["longitude"].Value), '.');
-                Latitude = ConvertLonLat(clsDESHelper.DESDecrypt(xn.Attributes["latitude"].Value), '.');
+                Longitude = ConvertLonLat(GroundLongitude, '.');
+                Latitude = ConvertLonLat(GroundLatitude, '.');
 
                 // 观测模式
                 xpath = @"/handbook/ObserveMode";
@@ -1176,12 +1177,28 @@ namespace InfraredDistanceToolkit
                 Encoding encode = EncodingType.GetType(FilePath + FileName);
                 string text = File.ReadAllText(FilePath + FileName, encode);
 
-                //修改DES加密属性为空白
+                //修改DES加密属性为空白，各值随之解密
                 text = text.Replace("encryption=\"DES\" ", "");
                 File.WriteAllText(PathFileName, text, encode);
 
                 XmlHelper xh = new XmlHelper(PathFileName);
-                xh.AttReplace("/handbook/workplace", "name", "我来试");
+                xh.AttReplace("/handbook/workplace", "name", Workplace);
+                if (Encrypted)
+                {
+                    xh.Decrypt("/handbook/observationInstrument", "model", "sn");
+                    xh.Decrypt("/handbook/InstruBaroTherGroup|/handbook/MirrorBaroTherGroup", "BarometerNo", "ThermometerNo");
+                    xh.Decrypt("/handbook/observerDateTime|/handbook/observerDataTime", "start", "end");
+                    xh.Decrypt("/handbook/Weather", "weathercode", "winddirectioncode", "windscalecode", "visibilitycode", "weatherstring", "winddirectionstring", "windscalestring");
+                    xh.Decrypt("/handbook/ground", "longitude", "latitude");
+                    xh.Decrypt("/handbook/ground/instruStation|/handbook/ground/mirrorStation", "name", "altitude");
+                    xh.Decrypt("/handbook/ObserveMode", "name");
+                    xh.Decrypt("/handbook/LightSegment", "code");
+                    xh.Decrypt("/handbook/InstruFreq", "beforeObs", "afterObs");
+                    xh.Decrypt("/handbook/Mirror", "mirrorno");
+                    xh.Decrypt("/handbook/Baro/value|/handbook/DryTemp/value|/handbook/WetTemp/value|/handbook/Readings/value");
+                    xh.Decrypt("/handbook/InstrumentHeight|/handbook/MirrorHeight|/handbook/slantDistance|/handbook/horizontalDistance", "value");
+                    xh.Decrypt("/handbook/group/obsever|/handbook/group/recorder", "id", "name");
+                }
                 xh.Save();
 
                 XmlDocument xmlDoc = new XmlDocument();

@@ -17,7 +17,11 @@ namespace InfraredDistanceToolkit.Tests
             string xml = TestData.Write(dir, "A01B01.XML", TestData.Handbook(false));
             string all = Path.Combine(dir, "A01B01.ALL");
 
-            Assert.True(new clsSide(xml).Write(all));
+            clsSide side = new clsSide(xml);
+            Assert.True(side.Read());
+            Assert.Equal(116.5, side.Longitude, 9);
+            Assert.Equal(39.25, side.Latitude, 9);
+            Assert.True(side.Write(all));
             clsSide back = new clsSide(all);
             Assert.Equal("A01─B01", back.SideName);
             Assert.Equal(new DateTime(2011, 5, 10), back.ObserveDate);
@@ -47,8 +51,14 @@ namespace InfraredDistanceToolkit.Tests
             Assert.True(side.Write(copy));
             XmlDocument doc = new XmlDocument();
             doc.Load(copy);
-            Assert.Equal("我来试", doc.SelectSingleNode("/handbook/workplace/@name").Value);
+            Assert.Equal("示例工区", doc.SelectSingleNode("/handbook/workplace/@name").Value);
             Assert.Null(doc.SelectSingleNode("/handbook/Format/@encryption"));
+            clsSide back = new clsSide(copy);
+            Assert.False(back.Encrypted);
+            Assert.Equal("DI2002", back.InstrumentName);
+            Assert.Equal(20.1, back.DryTempValue[3]);
+            Assert.Equal("512.346", back.ReadingsString[0]);
+            Assert.Equal("李四", back.RecorderName);
         }
 
         [Fact]
