@@ -29,6 +29,11 @@ namespace InfraredDistanceToolkit
     public class UIMisc
     {
         /// <summary>
+        /// 各次提示共用的提示组件，第一次提示时创建
+        /// </summary>
+        private static ToolTip toolTip1;
+
+        /// <summary>
         /// 设置提示信息，停在检查控件上一定时间后出现类似于windows系统中的提示信息
         /// </summary>
         /// <param name="con">Control</param>
@@ -36,7 +41,7 @@ namespace InfraredDistanceToolkit
         /// <param name="duration">Duration</param>
         public static void ToolTipShow(Control con, string info, int duration = 1400)
         {
-            ToolTip toolTip1 = new ToolTip();
+            if (toolTip1 == null) toolTip1 = new ToolTip();
             // Reading con.Handle creates the control's window handle if it does not exist yet.
             IWin32Window control = System.Windows.Forms.Control.FromHandle(con.Handle);
 

@@ -479,10 +479,9 @@ namespace InfraredDistanceToolkit
             ss = "场地名称：" + (GroundChineseName != null ? GroundChineseName : GroundAbbreviation);
             ss += "\t     施测年份：" + year;
             ss += "\t     期次：第" + PeriodsNumber + "期";
-            // With more than one pair and no INI instrument, the first pair's side A name is used,
-            // or side B when A has none. With a single pair, the INI value is used even when
-            // empty.
-            if (TripSides.Length > 1 && InstrTypeinIniFile == "")
+            // With one pair or more and no INI instrument, the first pair's side A name is used,
+            // or side B when A has none.
+            if (TripSides.Length >= 1 && InstrTypeinIniFile == "")
                 if (TripSides[0].sideA.InstrumentName != null) ss += "\t     测距仪型号：" + TripSides[0].sideA.InstrumentName + " №" + TripSides[0].sideA.InstrumnetNo;
                 else ss += "\t     测距仪型号：" + TripSides[0].sideB.InstrumentName + " №" + TripSides[0].sideB.InstrumnetNo;
             else ss += "\t     测距仪型号：" + InstrTypeinIniFile;
@@ -497,14 +496,14 @@ namespace InfraredDistanceToolkit
             ss = "测距仪加常数Ｋ：测前：" + Misc.DoubletoString(AddConstofFrontMeasure, 2) + "mm";
             ss += " 测后：" + Misc.DoubletoString(AddConstofBackMeasure, 2) + "mm";
             ss += "\t   测距仪乘常数R：测前：" + Misc.DoubletoString(MultiConstofFrontMeasure, 2) + "×10-6";
-            // Records the character positions just before "-6" in "×10-6". The next two lines use
+            // Records the 1-based character positions of "-6" in "×10-6". The next two lines use
             // them to superscript the exponent in the merged cell.
             int iii = ss.Length - 1;
             ss += " 测后：" + Misc.DoubletoString(MultiConstofBackMeasure, 2) + "×10-6";
             int jjj = ss.Length - 1;
             ws.Cells[i, j] = ss;
-            rng[iii, 2].Font.Superscript = true;
-            rng[jjj, 2].Font.Superscript = true;
+            rng.Characters[iii, 2].Font.Superscript = true;
+            rng.Characters[jjj, 2].Font.Superscript = true;
 
             ss = "";
             rng = ws.get_Range("A4", lastletter + "4");
@@ -854,15 +853,14 @@ namespace InfraredDistanceToolkit
             {
                 // With a zero size, the image's own pixel size is used. The file is opened twice,
                 // and all streams are closed afterwards.
-                FileStream fs = new FileStream(PicturePath, FileMode.Open, FileAccess.Read);
-                StreamReader sr = new StreamReader(PicturePath);
-                Stream sm = sr.BaseStream;
-                Image img = Image.FromStream(sm);
-                PictureWidth = img.Width;
-                PictureHeight = img.Height;
-                sm.Close();
-                sr.Close();
-                fs.Close();
+                using (FileStream fs = new FileStream(PicturePath, FileMode.Open, FileAccess.Read))
+                using (StreamReader sr = new StreamReader(PicturePath))
+                using (Stream sm = sr.BaseStream)
+                using (Image img = Image.FromStream(sm))
+                {
+                    PictureWidth = img.Width;
+                    PictureHeight = img.Height;
+                }
             }
 
             object oMissing = System.Reflection.Missing.Value;
@@ -920,12 +918,12 @@ namespace InfraredDistanceToolkit
         /// <returns></returns>
         public bool ToBookExcle()
         {
+            //动态加载EXCEL模块
+            Microsoft.Office.Interop.Excel.Application excel = null;
             try
             {
                 UIMisc misc = new UIMisc();
                 string lastcontent = "";
-                //动态加载EXCEL模块
-                Microsoft.Office.Interop.Excel.Application excel;
                 excel = new Microsoft.Office.Interop.Excel.Application();
                 if (excel == null)
                 {
@@ -988,7 +986,7 @@ namespace InfraredDistanceToolkit
                     ws.Activate();
                     string outstring = "";
                     i = 5;
-                    if (TripSides.Length > 1 && InstrTypeinIniFile == "")
+                    if (TripSides.Length >= 1 && InstrTypeinIniFile == "")
                         if (TripSides[0].sideA.InstrumentName != null) outstring = TripSides[0].sideA.InstrumentName + " №" + TripSides[0].sideA.InstrumnetNo;
                         else outstring = TripSides[0].sideB.InstrumentName + " №" + TripSides[0].sideB.InstrumnetNo;
                     else outstring = InstrTypeinIniFile;
@@ -1267,6 +1265,12 @@ namespace InfraredDistanceToolkit
             catch (Exception er)
             {
                 XLSFileName = "";
+                //出错时关闭已启动的Excel
+                if (excel != null)
+                {
+                    excel.Quit();
+                    excelKill(excel);
+                }
                 throw new Exception(er.ToString());
             }
 

@@ -629,6 +629,7 @@ namespace InfraredDistanceToolkit
         /// </summary>
         public bool Write(string BaseDir)
         {
+            Excel.Application excel = null;
             try
             {
                 string FileNameOnly = Path.GetFileNameWithoutExtension(srcFileName);
@@ -647,7 +648,7 @@ namespace InfraredDistanceToolkit
                 string sInfo = "";
 
                 //打开Excel
-                Excel.Application excel = new Excel.Application();
+                excel = new Excel.Application();
                 if (excel == null)
                 {
                     Console.WriteLine("EXCEL could not be started. Check that your office installation and project references are correct.");
@@ -671,33 +672,33 @@ namespace InfraredDistanceToolkit
                 excel.ActiveWindow.View = Excel.XlWindowView.xlPageBreakPreview;
                 uiMisc.StopWatchStart();
                 Excel.Worksheet ws = (Excel.Worksheet)wb.Worksheets[1];
-                // The sub-writers' bool results are ignored: a half-filled sheet is still saved
-                // and Write still returns true.
+                // A half-filled sheet is still saved, but Write then returns false.
+                bool filled = true;
                 switch (fileTypeKeyWords[DocTypeIndex])
                 {
                     case "K":
                         resultFileName = "测距仪加常数测定表_" + InsName[1];
-                        WriteK(ws);
+                        filled = WriteK(ws);
                         break;
 
                     case "R":
                         resultFileName = "测距仪工作频率偏差的检验与校正记录表_" + InsName[1];
-                        WriteR(ws);
+                        filled = WriteR(ws);
                         break;
 
                     case "BarometerVerify":
                         resultFileName = InsName[0] + "_空盒气压表校核表_" + InsName[2];
-                        WriteBaroVerify(ws);
+                        filled = WriteBaroVerify(ws);
                         break;
 
                     case "ThermometerVerify":
                         resultFileName = InsName[0] + "_通风干湿温度表的校核_" + InsName[2];
-                        WriteTherVerify(ws);
+                        filled = WriteTherVerify(ws);
                         break;
 
                     case "PrismVerify":
                         resultFileName = "反射棱镜的校核_" + InsName[1];
-                        WritePrismVerify(ws);
+                        filled = WritePrismVerify(ws);
                         break;
 
                     default:
@@ -719,11 +720,16 @@ namespace InfraredDistanceToolkit
                 g.excelKill(excel); //强行杀死忽略的进程
                 excel = null;
 
-                return true;
+                return filled;
             }
             catch (System.Exception ex)
             {
-                
+                //出错时关闭已启动的Excel
+                if (excel != null)
+                {
+                    excel.Quit();
+                    new clsGround().excelKill(excel);
+                }
             }
             return false;
         }

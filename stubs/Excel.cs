@@ -440,6 +440,7 @@ namespace Microsoft.Office.Interop.Excel
 
         // 格式：只接受，不保存
         public Font Font { get { return new Font(); } }
+        public Characters Characters { get { return new Characters(); } }
         public Borders Borders { get { return new Borders(); } }
         public object HorizontalAlignment { get; set; }
         public object VerticalAlignment { get; set; }
@@ -464,6 +465,15 @@ namespace Microsoft.Office.Interop.Excel
         public object Size { get; set; }
         public object Name { get; set; }
         public object Superscript { get; set; }
+    }
+
+    /// <summary>
+    /// 单元格文字中的一段，Characters[起始位置, 长度]，只接受其格式
+    /// </summary>
+    public class Characters
+    {
+        public Characters this[object Start, object Length] { get { return this; } }
+        public Font Font { get { return new Font(); } }
     }
 
     public class Borders
