@@ -106,16 +106,16 @@ namespace InfraredDistanceToolkit
         public clsFDI(string bookCodePrefix,
         string bookCodeStart,//三分量地磁手簿编码起始
         string subTaskCode,//子任务编码
-        string f_instrid,//测点仪器ID（D，I）
-        string di_instrid,//测点仪器ID（F）
+        string di_instrid,//测点仪器ID（D，I）
+        string f_instrid,//测点仪器ID（F）
         string sonde_h//探头高度（D，I）
         )
         {
             DC_FDI_BOOKS_CODE_Prefix = bookCodePrefix;
             DC_FDI_BOOKS_CODE_Start = bookCodeStart;
             SUB_TASK_CODE = subTaskCode;
-            DI_INSTRID = f_instrid;
-            F_INSTRID = di_instrid;
+            DI_INSTRID = di_instrid;
+            F_INSTRID = f_instrid;
             SONDE_H = sonde_h;
         }
 
