@@ -832,11 +832,11 @@ namespace InfraredDistanceToolkit
             sh.Activate();
             Microsoft.Office.Interop.Excel.Range range = sh.get_Range(RangeName, oMissing);
             range.Select();
-            Microsoft.Office.Interop.Excel.Pictures pisures = (Microsoft.Office.Interop.Excel.Pictures)sh.Pictures(oMissing);
-            Microsoft.Office.Interop.Excel.Picture p = pisures.Insert(PicturePath, oMissing);
+            Microsoft.Office.Interop.Excel.Pictures pictures = (Microsoft.Office.Interop.Excel.Pictures)sh.Pictures(oMissing);
+            Microsoft.Office.Interop.Excel.Picture p = pictures.Insert(PicturePath, oMissing);
             // Centres the inserted picture inside the target range.
-            p.Top = (double)((double)range.Top + (double)(range.Height - p.Height) / 2);
-            p.Left = (double)((double)range.Left + (double)(range.Width - p.Width) / 2);
+            p.Top = (double)range.Top + (double)(range.Height - p.Height) / 2;
+            p.Left = (double)range.Left + (double)(range.Width - p.Width) / 2;
         }
 
         /// <summary>
@@ -867,11 +867,9 @@ namespace InfraredDistanceToolkit
             Microsoft.Office.Interop.Excel.Range range = sh.get_Range(RangeName, oMissing);
             range.Select();
             float left = Convert.ToSingle(range.Left);
-            // This value is the range's top edge despite its name, and it is passed as the
-            // picture's top.
-            float right = Convert.ToSingle(range.Top);
+            float top = Convert.ToSingle(range.Top);
             sh.Shapes.AddPicture(PicturePath, Microsoft.Office.Core.MsoTriState.msoFalse,
-                Microsoft.Office.Core.MsoTriState.msoTrue, left, right, PictureWidth, PictureHeight);
+                Microsoft.Office.Core.MsoTriState.msoTrue, left, top, PictureWidth, PictureHeight);
         }
 
         /// <summary>
