@@ -194,8 +194,8 @@ namespace InfraredDistanceToolkit
             {
                 throw new Exception(er.ToString());
             }
-            string[] tt = new string[ValidCount];
-            int jj2 = 0;
+            string[] timeFiles = new string[ValidCount];
+            int validIndex = 0;
             for (i = 0; i < files.Count(); i++)
             {
                 if (!Path.GetFileNameWithoutExtension(files[i]).Equals(clsSide.INVALID_FILE_NAME))
@@ -204,30 +204,30 @@ namespace InfraredDistanceToolkit
                     // a[0] throw.
                     string[] a = this.AllSide[i].ObserveTimeSpan.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
                     string time = this.AllSide[i].ObserveDateString + " " + a[0];
-                    tt[jj2] = (time + "\t" + this.AllSide[i].FileName);
-                    jj2++;
+                    timeFiles[validIndex] = (time + "\t" + this.AllSide[i].FileName);
+                    validIndex++;
                 }
             }
 
             // Sorts by the first 16 characters, "date HH:mm", taken from the observation date and
             // the start of the time span. Both parts must parse with Convert.ToDateTime under the
             // current culture, or the sort throws.
-            string[] ttd = tt.OrderBy((a) => Convert.ToDateTime(a.Substring(0, 16))).ToArray();
+            string[] sortedTimeFiles = timeFiles.OrderBy((a) => Convert.ToDateTime(a.Substring(0, 16))).ToArray();
             // Maps each valid file name to its rank in time order, with 0 for the earliest.
             // FindResutlNo looks up these ranks to number the results.
             string[,] ResultNo = new string[ValidCount, 2];
-            int jj = 0;
-            while (jj < ttd.Count())
+            int rank = 0;
+            while (rank < sortedTimeFiles.Count())
             {
-                string[] s = ttd[jj].Split(new char[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                ResultNo[jj, 0] = s[1];
-                ResultNo[jj, 1] = jj.ToString();
-                jj++;
+                string[] s = sortedTimeFiles[rank].Split(new char[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                ResultNo[rank, 0] = s[1];
+                ResultNo[rank, 1] = rank.ToString();
+                rank++;
             }
-            for (int jjj = 0; jjj < this.TripSides.Count(); jjj++)
+            for (int pair = 0; pair < this.TripSides.Count(); pair++)
             {
-                this.TripSides[jjj].sideA.ResultNo = FindResutlNo(ResultNo, this.TripSides[jjj].sideA.FileName);
-                this.TripSides[jjj].sideB.ResultNo = FindResutlNo(ResultNo, this.TripSides[jjj].sideB.FileName);
+                this.TripSides[pair].sideA.ResultNo = FindResutlNo(ResultNo, this.TripSides[pair].sideA.FileName);
+                this.TripSides[pair].sideB.ResultNo = FindResutlNo(ResultNo, this.TripSides[pair].sideB.FileName);
             }
         }
 
@@ -498,12 +498,12 @@ namespace InfraredDistanceToolkit
             ss += "\t   测距仪乘常数R：测前：" + Misc.DoubletoString(MultiConstofFrontMeasure, 2) + "×10-6";
             // Records the 1-based character positions of "-6" in "×10-6". The next two lines use
             // them to superscript the exponent in the merged cell.
-            int iii = ss.Length - 1;
+            int firstExponent = ss.Length - 1;
             ss += " 测后：" + Misc.DoubletoString(MultiConstofBackMeasure, 2) + "×10-6";
-            int jjj = ss.Length - 1;
+            int secondExponent = ss.Length - 1;
             ws.Cells[i, j] = ss;
-            rng.Characters[iii, 2].Font.Superscript = true;
-            rng.Characters[jjj, 2].Font.Superscript = true;
+            rng.Characters[firstExponent, 2].Font.Superscript = true;
+            rng.Characters[secondExponent, 2].Font.Superscript = true;
 
             ss = "";
             rng = ws.get_Range("A4", lastletter + "4");
@@ -671,10 +671,8 @@ namespace InfraredDistanceToolkit
             // sqrt(3.33) ≈ 1.83.
             double the_middle = Sumofarray / (4 * TripSides.Count());
             double the_m = (int)(Math.Sqrt(the_middle) * 100 + 0.5) / 100.0;
-            // This first value is overwritten on the next line. M/D in units of 10⁴ is 100/M:
-            // M=1.83 gives 1:55万. M=0 makes the division infinite.
-            int overTheCorner = (int)(1.0 / the_m * 100);
-            overTheCorner = (int)Misc.jw(1.0 / the_m * 100, 0);
+            // M/D in units of 10⁴ is 100/M: M=1.83 gives 1:55万. M=0 makes the division infinite.
+            int relativePrecision = (int)Misc.jw(1.0 / the_m * 100, 0);
             // Remarks go at a fixed row: 30 on the check table and 32 on the result table. More
             // trip sides than fit above that row would be overwritten.
             if (lastletter == "K")
@@ -695,7 +693,7 @@ namespace InfraredDistanceToolkit
             ss = "用光段差进行精度估算：";
             ss += "n=" + TripSides.Count();
             ss += " M=±" + Misc.round(the_m, 2) + "mm";
-            ss += " M/D=1:" + overTheCorner + "万";
+            ss += " M/D=1:" + relativePrecision + "万";
             ws.Cells[i, j] = ss;
 
             if (lastletter == "K")
@@ -1415,8 +1413,8 @@ namespace InfraredDistanceToolkit
                 reTest = true;
             // The light-segment codes must parse as integers, or this throws. The side with the
             // smaller code is written in the upper table, at row 2.
-            int dd = int.Parse(tripside.sideA.ObserveLightSegment);
-            int ee = int.Parse(tripside.sideB.ObserveLightSegment);
+            int segmentA = int.Parse(tripside.sideA.ObserveLightSegment);
+            int segmentB = int.Parse(tripside.sideB.ObserveLightSegment);
             misc.StopWatchStart();
             ws.Columns["A", Type.Missing].ColumnWidth = 11.5;
             ws.Columns[2, Type.Missing].ColumnWidth = 7;
@@ -1440,7 +1438,7 @@ namespace InfraredDistanceToolkit
             lastcontent = "设置各列格式，耗时:" + misc.StopWatchStop().ToString() + "毫秒";
             UIMisc.ConsoleWriteLine(lastcontent);
 
-            if (dd <= ee)
+            if (segmentA <= segmentB)
             {
                 misc.StopWatchStart();
                 // Booklet numbers for the two tables are 2(no-1) and 2(no-1)-1. For example, page
@@ -1504,7 +1502,7 @@ namespace InfraredDistanceToolkit
             rng = ws.get_Range("A" + i, "B" + i); rng.Merge(0);
             rng = ws.get_Range("C" + i, "E" + i); rng.Merge(0);
             summary[i - startLine, 0] = "光段1";
-            if (dd < ee)
+            if (segmentA < segmentB)
                 summary[i - startLine, 2] = Misc.DoubletoString(tripside.sideA.HorizontalDistance, 5);
             else
                 summary[i - startLine, 2] = Misc.DoubletoString(tripside.sideB.HorizontalDistance, 5);
@@ -1514,7 +1512,7 @@ namespace InfraredDistanceToolkit
             rng = ws.get_Range("C" + i, "E" + i); rng.Merge(0);
             rng = ws.get_Range("F" + (i - 1), "H" + i); rng.Merge(0);
             summary[i - startLine, 0] = "光段2";
-            if (dd < ee)
+            if (segmentA < segmentB)
                 summary[i - startLine, 2] = Misc.DoubletoString(tripside.sideB.HorizontalDistance, 5);
             else
                 summary[i - startLine, 2] = Misc.DoubletoString(tripside.sideA.HorizontalDistance, 5);
@@ -1529,7 +1527,7 @@ namespace InfraredDistanceToolkit
             rng = ws.get_Range("G" + i, "H" + i); rng.Merge(0);
             summary[i - startLine, 0] = "光段差";
             double diff = Misc.jw((tripside.LightSegmentA - tripside.LightSegmentB) * 1000, 2);
-            if (dd > ee)
+            if (segmentA > segmentB)
                 diff = -diff;
             summary[i - startLine, 2] = Misc.PlusNegativeSign(Misc.DoubletoString(diff, 2)) + "（mm）";
             summary[i - startLine, 4] = "允许光段差";
@@ -1776,12 +1774,12 @@ namespace InfraredDistanceToolkit
             i++; //观测读数
             rng = ws.get_Range("B" + i, "H" + i); rng.Merge(0);
             result[i - startLineNo, 0 + 0] = "观测读数";
-            string time = string.Empty;
+            string readings = string.Empty;
             foreach (double t in side.Readings)
             {
-                time = time + Misc.InttoString(Convert.ToInt32(t), 3) + " ";
+                readings = readings + Misc.InttoString(Convert.ToInt32(t), 3) + " ";
             }
-            result[i - startLineNo, 0 + 1] = time;
+            result[i - startLineNo, 0 + 1] = readings;
 
             i++; //斜距、平距
             rng = ws.get_Range("B" + i, "C" + i); rng.Merge(0);
@@ -1841,52 +1839,52 @@ namespace InfraredDistanceToolkit
                 this.AllSide = this.AllSide.Where(side => side.SideName != clsSide.INVALID_FILE_NAME).ToArray();
                 this.CountofSides = this.AllSide.Length;
                 //将所有观测边按照日期时间的先后顺序排序
-                string s12 = "";
-                string[] qqq;
-                string[] d = new string[this.CountofSides];
-                int[] dd = new int[this.CountofSides];
+                string content = "";
+                string[] pairNames;
+                string[] entries = new string[this.CountofSides];
+                int[] reworkCounts = new int[this.CountofSides];
                 int i;
 
                 for (i = 0; i < CountofSides; i++)
                 {
                     string[] a = this.AllSide[i].ObserveTimeSpan.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
                     string time = this.AllSide[i].ObserveDateString + " " + a[0];
-                    d[i] = (time + "\t" + this.AllSide[i].InstrStationName + this.AllSide[i].MirroStationName + "\t" + this.AllSide[i].FileName);
-                    dd[i] = 0;
+                    entries[i] = (time + "\t" + this.AllSide[i].InstrStationName + this.AllSide[i].MirroStationName + "\t" + this.AllSide[i].FileName);
+                    reworkCounts[i] = 0;
                 }
 
                 // Rework counting: after sorting by start time, each entry is reduced to its
-                // station-pair name, and dd[i] counts how many earlier entries share that pair.
-                // The first observation of a pair gets 0 and the third gets 2. dd is indexed by
-                // sorted position, not by AllSide order.
-                qqq = d.OrderBy((a) => Convert.ToDateTime(a.Substring(0, 16))).ToArray();
+                // station-pair name, and reworkCounts[i] counts how many earlier entries share
+                // that pair. The first observation of a pair gets 0 and the third gets 2.
+                // reworkCounts is indexed by sorted position, not by AllSide order.
+                pairNames = entries.OrderBy((a) => Convert.ToDateTime(a.Substring(0, 16))).ToArray();
                 for (i = 0; i < CountofSides; i++)
                 {
-                    string[] ddd = qqq[i].Split('\t');
-                    qqq[i] = ddd[1];
+                    string[] parts = pairNames[i].Split('\t');
+                    pairNames[i] = parts[1];
                     for (int k = 0; k < i; k++)
                     {
-                        if (qqq[i] == qqq[k]) dd[i]++;
+                        if (pairNames[i] == pairNames[k]) reworkCounts[i]++;
                     }
                 }
-                qqq = null;
+                pairNames = null;
 
-                // d is sorted again with the same key, so its positions line up with dd. It is
-                // then reduced to file names so FindReworkNo can map a file name to its sorted
-                // position. The two sorts must use the same key, or the counts end up on the wrong
-                // files.
-                d = d.OrderBy((a) => Convert.ToDateTime(a.Substring(0, 16))).ToArray();
+                // entries is sorted again with the same key, so its positions line up with
+                // reworkCounts. It is then reduced to file names so FindReworkNo can map a file
+                // name to its sorted position. The two sorts must use the same key, or the counts
+                // end up on the wrong files.
+                entries = entries.OrderBy((a) => Convert.ToDateTime(a.Substring(0, 16))).ToArray();
                 for (i = 0; i < CountofSides; i++)
                 {
-                    string[] ddd = d[i].Split('\t');
-                    d[i] = ddd[2];
+                    string[] parts = entries[i].Split('\t');
+                    entries[i] = parts[2];
                 }
 
                 string AddConstM = Misc.jw((AddConstofFrontMeasure + AddConstofBackMeasure) / 2, 2).ToString();
                 string MultConstM = Misc.jw((MultiConstofFrontMeasure + MultiConstofBackMeasure) / 2, 2).ToString();
                 for (int j = 0; j < CountofSides; j++)
                 {
-                    AllSide[j].ReworkNo = FindReworkNo(d, AllSide[j].FileName, dd).ToString();
+                    AllSide[j].ReworkNo = FindReworkNo(entries, AllSide[j].FileName, reworkCounts).ToString();
                     if (AllSide[j].ReworkNo == "0") AllSide[j].ReworkResion = "无";
                     else AllSide[j].ReworkResion = AllSide[j].InstrStationName + AllSide[j].MirroStationName + "边第" + AllSide[j].ReworkNo + "次重测";
 
@@ -1897,10 +1895,10 @@ namespace InfraredDistanceToolkit
                     AllSide[j].ResultNo = (FieldBookResultNum + j).ToString();
                     if (j == 0)
                     {
-                        s12 += "观测单位\t子任务序号\t测距场地名称\t";
-                        s12 += AllSide[j].ExportCaption("\t") + "\r\n";
+                        content += "观测单位\t子任务序号\t测距场地名称\t";
+                        content += AllSide[j].ExportCaption("\t") + "\r\n";
                     }
-                    s12 += (UnitName) + "\t" +
+                    content += (UnitName) + "\t" +
                         (SubTaskSeqNo) + "\t" +
                         (GroundChineseName) + "\t" +
                         AllSide[j].ExportContent("\t") + "\r\n";
@@ -1909,9 +1907,9 @@ namespace InfraredDistanceToolkit
                 string DataBase = year + "观测手簿_数据库中间文件(" + ((GroundChineseName != null && GroundChineseName != "") ? GroundChineseName : GroundAbbreviation) + CountofSides + ").txt";
                 DataBase = Path.Combine(this.resultdir, DataBase);
                 dmpout = new StreamWriter(DataBase);
-                dmpout.Write(s12);
+                dmpout.Write(content);
                 dmpout.Close();
-                s12 = null;
+                content = null;
                 this.XLSFileName = DataBase;
                 return true;
             }
