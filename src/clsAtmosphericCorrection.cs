@@ -51,9 +51,7 @@ namespace InfraredDistanceToolkit
         {
             // 没有该改正表（如只有干温表或只有湿温表）时原样返回null
             if (values == null) return null;
-            // This allocation is replaced on the first swap, because GetRowByID returns a new
-            // array.
-            double[] temp = new double[values.GetLength(1)];
+            double[] temp;
             int i, j;
             for (i = 0; i < values.GetLength(0); i++)
             {
@@ -277,7 +275,7 @@ namespace InfraredDistanceToolkit
                             }
                             //按照第一列升序排序
                             ThermometerVerifications[i].WetTempCorrectValue = Orderby(ThermometerVerifications[i].WetTempCorrectValue, new int[] { 0 }, 0);
-                            ThermometerVerifications[i].DryTempCorrectValue = Orderby(ThermometerVerifications[i].DryTempCorrectValue, new int[] { 0 }, 0); ;
+                            ThermometerVerifications[i].DryTempCorrectValue = Orderby(ThermometerVerifications[i].DryTempCorrectValue, new int[] { 0 }, 0);
                         }
                     }
                     else
@@ -697,10 +695,10 @@ namespace InfraredDistanceToolkit
                         String sTemp = Misc.PlusNegativeSign(Misc.DoubletoString(DryTempCorrectValue[j, i], 1));
                         if (j != DryTempCorrectValue.GetLength(0) - 1)
                         {
-                            strBuffer = strBuffer + sTemp.ToString() + ",";
+                            strBuffer = strBuffer + sTemp + ",";
                         }
                         else
-                            strBuffer = strBuffer + sTemp.ToString() + "\r\n";
+                            strBuffer = strBuffer + sTemp + "\r\n";
                     }
                 }
                 strBuffer += "\r\n";
@@ -712,10 +710,10 @@ namespace InfraredDistanceToolkit
                         String sTemp = Misc.PlusNegativeSign(Misc.DoubletoString(WetTempCorrectValue[j, i], 1));
                         if (j != WetTempCorrectValue.GetLength(0) - 1)
                         {
-                            strBuffer = strBuffer + sTemp.ToString() + ",";
+                            strBuffer = strBuffer + sTemp + ",";
                         }
                         else
-                            strBuffer = strBuffer + sTemp.ToString() + "\r\n";
+                            strBuffer = strBuffer + sTemp + "\r\n";
                     }
                 }
                 //写内存文件到硬盘文件
@@ -910,12 +908,10 @@ namespace InfraredDistanceToolkit
                     // 12 gives about j = 4 (10 degrees). A reading of 35 keeps j at 8, so j + 1
                     // is the last of the 10 entries.
                     int j = Math.Min(Misc.DoubletoInt((reading + 10) / 5 + 1) - 1, 8);
-                    // This value is overwritten on the next lines by an equivalent computation.
-                    decimal dRet = (decimal)reading + (decimal)DryTempCorrectValue[index, j] + (decimal)(reading - (-10 + j * 5)) * (decimal)(DryTempCorrectValue[index, j + 1] - DryTempCorrectValue[index, j]) / 5;
                     // This is the fraction of the 5-degree step covered. The denominator always
                     // evaluates to 5. For example, 12 degrees with j = 4 gives a = 2/5 = 0.4.
                     decimal a = (decimal)(reading - (-10 + j * 5)) / (decimal)(-10 + (j + 1) * 5 - (-10 + j * 5));
-                    dRet = (decimal)reading + (decimal)DryTempCorrectValue[index, j] + a * (decimal)(DryTempCorrectValue[index, j + 1] - DryTempCorrectValue[index, j]);
+                    decimal dRet = (decimal)reading + (decimal)DryTempCorrectValue[index, j] + a * (decimal)(DryTempCorrectValue[index, j + 1] - DryTempCorrectValue[index, j]);
                     return (double)dRet;
                 }
             }
@@ -979,9 +975,8 @@ namespace InfraredDistanceToolkit
                     // Uses the same 5-degree grid mapping as the dry thermometer, with the same
                     // bound at the top of the range.
                     int j = Math.Min(Misc.DoubletoInt((reading + 10) / 5 + 1) - 1, 8);
-                    decimal dRet = (decimal)reading + (decimal)WetTempCorrectValue[index, j] + (decimal)(reading - (-10 + j * 5)) * (decimal)(WetTempCorrectValue[index, j + 1] - WetTempCorrectValue[index, j]) / 5;
                     decimal a = (decimal)(reading - (-10 + j * 5)) / (decimal)(-10 + (j + 1) * 5 - (-10 + j * 5));
-                    dRet = (decimal)reading + (decimal)WetTempCorrectValue[index, j] + a * (decimal)(WetTempCorrectValue[index, j + 1] - WetTempCorrectValue[index, j]);
+                    decimal dRet = (decimal)reading + (decimal)WetTempCorrectValue[index, j] + a * (decimal)(WetTempCorrectValue[index, j + 1] - WetTempCorrectValue[index, j]);
                     return (double)dRet;
                 }
             }

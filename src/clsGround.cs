@@ -430,7 +430,6 @@ namespace InfraredDistanceToolkit
 
                 excel.DisplayAlerts = false;
 
-                int i = basedir.LastIndexOf("\\");
                 // The output name includes the year, the ground name (or its abbreviation when
                 // empty) and the pair count. An existing file is deleted by SaveAsExcelFile before
                 // saving.
@@ -1020,7 +1019,7 @@ namespace InfraredDistanceToolkit
                     for (int j = 0; j < MirrorNo.Count(); j++)
                     {
                         i = 13 + j;
-                        ws.Cells[i, "D"] = "单反棱镜 №" + MirrorNo[j].ToString();
+                        ws.Cells[i, "D"] = "单反棱镜 №" + MirrorNo[j];
                         // The break after j=3 caps the list at four prisms, in rows 13–16.
                         if (j >= 3) break;
                     }
@@ -1055,7 +1054,7 @@ namespace InfraredDistanceToolkit
                     for (int j = 0; j < SensorNo.Count(); j++)
                     {
                         i = 19 + j;
-                        ws.Cells[i, "D"] = "通风干湿温度表  №" + SensorNo[j].ToString();
+                        ws.Cells[i, "D"] = "通风干湿温度表  №" + SensorNo[j];
                         // The thermometer list is capped at six entries, in rows 19–24, before the
                         // status cell in row 25.
                         if (j >= 5) break;
@@ -1091,7 +1090,7 @@ namespace InfraredDistanceToolkit
                     for (int j = 0; j < SensorNo.Count(); j++)
                     {
                         i = 27 + j;
-                        ws.Cells[i, "D"] = "高原空盒气压表  №" + SensorNo[j].ToString();
+                        ws.Cells[i, "D"] = "高原空盒气压表  №" + SensorNo[j];
                         // The barometer list is capped at six entries, in rows 27–32, before the
                         // status cell in row 33.
                         if (j >= 5) break;
@@ -1248,7 +1247,6 @@ namespace InfraredDistanceToolkit
                 }
                 excel.DisplayAlerts = false;
 
-                int j2 = basedir.LastIndexOf("\\");
                 String filename = year + "观测手簿(" + ((GroundChineseName != null && GroundChineseName != "") ? GroundChineseName : GroundAbbreviation) + TripSides.Count() + ").xls";
                 string NoPathXLSFileName = Path.Combine(resultdir, filename);
                 SaveAsExcelFile(wb, NoPathXLSFileName, true, 2);

@@ -603,7 +603,6 @@ namespace InfraredDistanceToolkit
                 {
                     PrismNo[i] = nl[i].Attributes["PrismNo"].Value;
                     PrismName[i] = nl[i].Attributes["PrismName"].Value;
-                    string[] r1 = nl[i].InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     // The whole comma list is kept as one string and split later in
                     // WritePrismVerify, which expects at least 23 values.
                     PrismReading[i] = nl[i].InnerText;
@@ -644,8 +643,6 @@ namespace InfraredDistanceToolkit
                 string resultFileName = "";
                 clsGround g = new clsGround();
                 UIMisc uiMisc = new UIMisc();
-
-                string sInfo = "";
 
                 //打开Excel
                 excel = new Excel.Application();
@@ -748,9 +745,9 @@ namespace InfraredDistanceToolkit
                 string str = ws.Cells[iRow, "B"].Text;
                 // Appends to the label text already in the template cell instead of overwriting
                 // it.
-                ws.Cells[iRow, "B"] = str.ToString() + obseverName;
+                ws.Cells[iRow, "B"] = str + obseverName;
                 str = ws.Cells[iRow, "C"].Text;
-                ws.Cells[iRow, "C"] = str.ToString() + recorderName;
+                ws.Cells[iRow, "C"] = str + recorderName;
 
                 iRow = 3;
                 ws.Cells[iRow, "C"] = K_InstrumentType;
@@ -782,13 +779,13 @@ namespace InfraredDistanceToolkit
                 str = ws.Cells[iRow, "D"].Text;
                 // Here the value is put in front of the template text (for example a unit), not
                 // after it.
-                ws.Cells[iRow, "D"] = K_KValue + str.ToString();
+                ws.Cells[iRow, "D"] = K_KValue + str;
                 iRow = 31;
                 str = ws.Cells[iRow, "D"].Text;
-                ws.Cells[iRow, "D"] = K_Mk + str.ToString();
+                ws.Cells[iRow, "D"] = K_Mk + str;
                 iRow = 32;
                 str = ws.Cells[iRow, "D"].Text;
-                ws.Cells[iRow, "D"] = K_SumVV + str.ToString();
+                ws.Cells[iRow, "D"] = K_SumVV + str;
 
                 r = true;
             }
@@ -808,22 +805,22 @@ namespace InfraredDistanceToolkit
             {
                 int iRow = 5;
                 string str = ws.Cells[iRow, "B"].Text;
-                ws.Cells[iRow, "B"] = str.ToString() + obseverName;
+                ws.Cells[iRow, "B"] = str + obseverName;
                 str = ws.Cells[iRow, "D"].Text;
-                ws.Cells[iRow, "D"] = str.ToString() + recorderName;
+                ws.Cells[iRow, "D"] = str + recorderName;
 
                 iRow = 6;
                 str = ws.Cells[iRow, "B"].Text;
-                ws.Cells[iRow, "B"] = str.ToString() + R_Model + " №" + R_SN;
+                ws.Cells[iRow, "B"] = str + R_Model + " №" + R_SN;
                 str = ws.Cells[iRow, "E"].Text;
-                ws.Cells[iRow, "E"] = str.ToString() + dtStart.ToString("yyyy年MM月dd日");
+                ws.Cells[iRow, "E"] = str + dtStart.ToString("yyyy年MM月dd日");
 
                 iRow = 7;
                 str = ws.Cells[iRow, "B"].Text;
-                ws.Cells[iRow, "B"] = str.ToString() + R_FreqMeterModel + " №" + R_FreqMeterSN;
+                ws.Cells[iRow, "B"] = str + R_FreqMeterModel + " №" + R_FreqMeterSN;
                 str = ws.Cells[iRow, "E"].Text;
                 // Only times go into row 7; the date is already in row 6.
-                ws.Cells[iRow, "E"] = str.ToString() + dtStart.ToString("HH:mm") + "-" + dtEnd.ToString("HH:mm");
+                ws.Cells[iRow, "E"] = str + dtStart.ToString("HH:mm") + "-" + dtEnd.ToString("HH:mm");
 
                 iRow = 8;
                 for (int j = 0; j < R_DiastiMeterObservedValue.Length; j++)

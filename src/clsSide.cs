@@ -710,7 +710,7 @@ namespace InfraredDistanceToolkit
                 {
                     xn = xnl[i];
                     String[] xx = xn.InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                    BarometricValue[i] = double.Parse(xx[0]); ;
+                    BarometricValue[i] = double.Parse(xx[0]);
                 }
 
                 // 干温、湿温
@@ -720,7 +720,7 @@ namespace InfraredDistanceToolkit
                 {
                     xn = xnl[i];
                     String[] xx = xn.InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                    DryTempValue[i] = double.Parse(xx[0]); ;
+                    DryTempValue[i] = double.Parse(xx[0]);
                 }
 
                 xpath = @"/handbook/WetTemp/value";
@@ -729,7 +729,7 @@ namespace InfraredDistanceToolkit
                 {
                     xn = xnl[i];
                     String[] xx = xn.InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                    WetTempValue[i] = double.Parse(xx[0]); ;
+                    WetTempValue[i] = double.Parse(xx[0]);
                 }
 
                 // 仪器、反射镜高
@@ -789,9 +789,6 @@ namespace InfraredDistanceToolkit
             catch (Exception ex)
             {
                 throw new Exception(ex.ToString());
-            }
-            finally
-            {
             }
 
             return bRead;
@@ -918,7 +915,7 @@ namespace InfraredDistanceToolkit
                 {
                     xn = xnl[i];
                     String[] xx = clsDESHelper.DESDecrypt(xn.InnerText).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                    BarometricValue[i] = double.Parse(xx[0]); ;                   
+                    BarometricValue[i] = double.Parse(xx[0]);                   
                 }
 
                 // 干温、湿温
@@ -928,7 +925,7 @@ namespace InfraredDistanceToolkit
                 {
                     xn = xnl[i];
                     String[] xx = clsDESHelper.DESDecrypt(xn.InnerText).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                    DryTempValue[i] = double.Parse(xx[0]); ;
+                    DryTempValue[i] = double.Parse(xx[0]);
                 }
 
                 xpath = @"/handbook/WetTemp/value";
@@ -937,7 +934,7 @@ namespace InfraredDistanceToolkit
                 {
                     xn = xnl[i];
                     String[] xx = clsDESHelper.DESDecrypt(xn.InnerText).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                    WetTempValue[i] = double.Parse(xx[0]); ;
+                    WetTempValue[i] = double.Parse(xx[0]);
                 }
 
                 // 仪器、反射镜高
@@ -1201,17 +1198,11 @@ namespace InfraredDistanceToolkit
                 }
                 xh.Save();
 
-                XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.CreateXmlDeclaration("1.0", "utf-8", "yes");
                 bRead = true;
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.ToString());
-            }
-            finally
-            {
-
             }
 
             return bRead;
