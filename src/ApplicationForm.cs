@@ -63,9 +63,9 @@ namespace InfraredDistanceToolkit
 
             if (processes.Length > 0)
             {
-                IntPtr notepadHandle = processes[0].MainWindowHandle;
+                IntPtr mainWindowHandle = processes[0].MainWindowHandle;
 
-                System.Windows.Forms.MessageBox.Show(System.Windows.Forms.Control.FromHandle(notepadHandle), info);
+                System.Windows.Forms.MessageBox.Show(System.Windows.Forms.Control.FromHandle(mainWindowHandle), info);
             }
             else
             {

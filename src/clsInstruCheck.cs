@@ -75,7 +75,7 @@ namespace InfraredDistanceToolkit
         private string[] BarometerFinalResult;
         private string[] BarometerCorrected;
         private string[] BarometerTempCorrect;
-        private string[] BarometerSuppleCorrectCorrect; //supplementary correct correct
+        private string[] BarometerSuppleCorrect;
         private string[] BarometerDiff;
         private string BaroDryTemp = "";
 
@@ -437,7 +437,7 @@ namespace InfraredDistanceToolkit
                 BarometerFinalResult = new string[nl.Count];
                 BarometerCorrected = new string[nl.Count];
                 BarometerTempCorrect = new string[nl.Count];
-                BarometerSuppleCorrectCorrect = new string[nl.Count];
+                BarometerSuppleCorrect = new string[nl.Count];
                 BarometerDiff = new string[nl.Count];
 
                 for (int i = 0; i < nl.Count; i++)
@@ -451,7 +451,7 @@ namespace InfraredDistanceToolkit
                     BarometerReading[i] = r1[0];
                     BarometerCorrected[i] = r1[1];
                     BarometerTempCorrect[i] = r1[2];
-                    BarometerSuppleCorrectCorrect[i] = r1[3];
+                    BarometerSuppleCorrect[i] = r1[3];
                     BarometerFinalResult[i] = r1[4];
                     BarometerDiff[i] = r1[5];
                 }
@@ -883,7 +883,7 @@ namespace InfraredDistanceToolkit
                     ws.Cells[iRow, 3 + i] = (BaroDryTemp == null) ? "" : BaroDryTemp;
 
                     iRow = 12;
-                    ws.Cells[iRow, 3 + i] = BarometerSuppleCorrectCorrect[i];
+                    ws.Cells[iRow, 3 + i] = BarometerSuppleCorrect[i];
 
                     iRow = 13;
                     ws.Cells[iRow, 3 + i] = BarometerCorrected[i];

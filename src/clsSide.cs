@@ -1019,7 +1019,7 @@ namespace InfraredDistanceToolkit
 
         public Boolean Write10(String PathFileName)   // 向文本文件中写数据
         {
-            Boolean bRead = false;
+            Boolean bWrite = false;
             StreamWriter sw = null;
 
             try
@@ -1148,7 +1148,7 @@ namespace InfraredDistanceToolkit
 
                 sw.Close();
                 sDatas = null;
-                bRead = true;
+                bWrite = true;
             }
             catch (Exception ex)
             {
@@ -1161,12 +1161,12 @@ namespace InfraredDistanceToolkit
 
             }
 
-            return bRead;
+            return bWrite;
         }
 
         public Boolean Write20(String PathFileName)   // 向XML文件中写数据
         {
-            Boolean bRead = false;
+            Boolean bWrite = false;
 
             try
             {
@@ -1198,14 +1198,14 @@ namespace InfraredDistanceToolkit
                 }
                 xh.Save();
 
-                bRead = true;
+                bWrite = true;
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.ToString());
             }
 
-            return bRead;
+            return bWrite;
         }
 
         // 导出数据
@@ -1425,23 +1425,24 @@ namespace InfraredDistanceToolkit
                     // The reading is padded to three digits, so 45 becomes "045" and its first
                     // digit can be compared.
                     String ss = String.Format("{0:000}", (int)Readings[i]);
-                    String LastSS=ss.Substring(0,1);
-                    if (LooseSideLengthString == "0" && LastSS != "0")
+                    String FirstDigit=ss.Substring(0,1);
+                    if (LooseSideLengthString == "0" && FirstDigit != "0")
                     {
                         // Here the rough length ends in "0" and the reading does not start with 0,
                         // so the reading counts as below the rough length. For example, rough
                         // length 1230 and reading 950 give 1230 - (100 - 950) / 10000 = 1230.085.
                         ReadingsString[i] = (Double.Parse(Misc.DoubletoString(LooseMeasureSideLength, 1)) - (100 -Readings[i] )/ 10000).ToString();
                     }
-                    else if (LooseSideLengthString != "0" && LastSS =="0")
+                    else if (LooseSideLengthString != "0" && FirstDigit =="0")
                     {
                         // The first digit is taken as rolled past zero, and the rough length's
                         // last digit is taken as its complement. For example, rough length 1234.5
-                        // and reading "045" give GG "5", so 1234.5 - 545 / 10000 = 1234.4455.
-                        String GG = (10 - int.Parse(LooseSideLengthString)).ToString();
-                        ReadingsString[i] = (Double.Parse(Misc.DoubletoString(LooseMeasureSideLength, 1)) - Double.Parse(GG+ss.Substring(1,2)) / 10000).ToString();
+                        // and reading "045" give Complement "5", so 1234.5 - 545 / 10000 =
+                        // 1234.4455.
+                        String Complement = (10 - int.Parse(LooseSideLengthString)).ToString();
+                        ReadingsString[i] = (Double.Parse(Misc.DoubletoString(LooseMeasureSideLength, 1)) - Double.Parse(Complement+ss.Substring(1,2)) / 10000).ToString();
                     }   
-                    else if (LooseSideLengthString == LastSS)
+                    else if (LooseSideLengthString == FirstDigit)
                     {
                         ReadingsString[i] = LooseMeasureSideLength + ss.Substring(1,2);
                     }
