@@ -5,7 +5,7 @@ using Xunit;
 namespace InfraredDistanceToolkit.Tests
 {
     /// <summary>
-    /// J6 FDI地磁文件转CSV、J7仪检表
+    /// FDI地磁文件转CSV、仪检表
     /// </summary>
     public class FdiAndInstruCheckTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace InfraredDistanceToolkit.Tests
 {
     /// <summary>
-    /// J1成果表/检查表、J2观测手簿、J3入库文件、J14模板检查：按主窗口的方式构造场地
+    /// 成果表/检查表、观测手簿、入库文件、模板检查：按主窗口的方式构造场地
     /// </summary>
     public class GroundTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace InfraredDistanceToolkit.Tests
 {
     /// <summary>
-    /// J8气象改正表、J9 INI、J10 DES、J11日出日落、J12经纬度、区位码和取舍
+    /// 气象改正表、INI、DES、日出日落、经纬度、区位码和取舍
     /// </summary>
     public class LibraryTests
     {

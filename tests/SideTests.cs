@@ -6,7 +6,7 @@ using Xunit;
 namespace InfraredDistanceToolkit.Tests
 {
     /// <summary>
-    /// J4边文件转换、J5气象改正
+    /// 边文件转换、气象改正
     /// </summary>
     public class SideTests
     {
