@@ -17,13 +17,12 @@ namespace InfraredDistanceToolkit
             try
             {
                 byte[] keyIV = Encoding.UTF8.GetBytes(sKey);
-                byte[] rgbKey = keyIV;
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
                 DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
                 dCSP.Mode = CipherMode.CBC;
                 MemoryStream mStream = new MemoryStream();
                 CryptoStream cStream = new CryptoStream(mStream,
-                    dCSP.CreateEncryptor(rgbKey, keyIV), CryptoStreamMode.Write);
+                    dCSP.CreateEncryptor(keyIV, keyIV), CryptoStreamMode.Write);
                 cStream.Write(inputByteArray, 0, inputByteArray.Length);
                 cStream.FlushFinalBlock();
                 return Convert.ToBase64String(mStream.ToArray());
@@ -42,13 +41,12 @@ namespace InfraredDistanceToolkit
         public static string DESDecrypt(string decryptString, string sKey)
         {
             byte[] keyIV = Encoding.UTF8.GetBytes(sKey);
-            byte[] rgbKey = keyIV;
             byte[] inputByteArray = Convert.FromBase64String(decryptString);
             DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
             dCSP.Mode = CipherMode.CBC;
             MemoryStream mStream = new MemoryStream();
             CryptoStream cStream = new CryptoStream(mStream,
-                dCSP.CreateDecryptor(rgbKey, keyIV), CryptoStreamMode.Write);
+                dCSP.CreateDecryptor(keyIV, keyIV), CryptoStreamMode.Write);
             cStream.Write(inputByteArray, 0, inputByteArray.Length);
             cStream.FlushFinalBlock();
             return Encoding.UTF8.GetString(mStream.ToArray());

@@ -574,7 +574,6 @@ namespace InfraredDistanceToolkit
 
                 this.Encrypted = false;
 
-                xa = xn.Attributes["encryption"];
                 // When an encryption attribute is present, only DES is accepted and the whole
                 // record is read by Read20DESCryption. Any other value aborts the read.
                 if (xa != null)
