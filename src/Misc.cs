@@ -29,7 +29,7 @@ namespace InfraredDistanceToolkit
             }
             else
             {
-                res = (int)(fabs * Math.Pow(10, y) + 0.50000001) / (double)Math.Pow(10, y);
+                res = (int)(fabs * Math.Pow(10, y) + 0.50000001) / Math.Pow(10, y);
             }
             if (x < 0) { res = 0.0 - res; }
             return res;
