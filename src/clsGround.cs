@@ -848,12 +848,9 @@ namespace InfraredDistanceToolkit
         {
             if (PictureWidth == 0 || PictureHeight == 0)
             {
-                // With a zero size, the image's own pixel size is used. The file is opened twice,
-                // and all streams are closed afterwards.
+                // With a zero size, the image's own pixel size is used.
                 using (FileStream fs = new FileStream(PicturePath, FileMode.Open, FileAccess.Read))
-                using (StreamReader sr = new StreamReader(PicturePath))
-                using (Stream sm = sr.BaseStream)
-                using (Image img = Image.FromStream(sm))
+                using (Image img = Image.FromStream(fs))
                 {
                     PictureWidth = img.Width;
                     PictureHeight = img.Height;
