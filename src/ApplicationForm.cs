@@ -5,25 +5,6 @@ using System.Diagnostics;
 namespace InfraredDistanceToolkit
 {
     /// <summary>
-    /// Wraps a raw window handle so it can be passed as the owner of a message box, which takes an
-    /// IWin32Window.
-    /// </summary>
-    public class WindowWrapper : IWin32Window
-    {
-        private IntPtr _hwnd;
-
-        public WindowWrapper(IntPtr handle)
-{
-            _hwnd = handle;
- }
-
-        public IntPtr Handle
-        {
-            get { return _hwnd; }
-    }
-}
-
-    /// <summary>
     /// 用户界面的一些外观设置如消息通知等
     /// </summary>
     public class UIMisc
